@@ -1,0 +1,38 @@
+using System;
+using Finkit.ManicTime.Plugins.Timelines;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    /// <summary>
+    /// Represents a general Google Calendar timeline.
+    /// </summary>
+    public class GoogleCalendarTimeline : Timeline
+    {
+        /// <summary>
+        /// Stored in the base Properties bag under a key from Strings; the getter and setter each
+        /// look up their own key id.
+        /// </summary>
+        public int GroupColor
+        {
+            get => GetPropertyValueOrDefault<int>(Strings.GetString(10061));
+            set => Properties[Strings.GetString(9704)] = value;
+        }
+
+        /// <summary>
+        /// Kept as a plain array in Properties; the setter accepts any array, including null or
+        /// empty, without checks.
+        /// </summary>
+        public string[] CalendarsToShow
+        {
+            get => GetPropertyValueOrDefault<string[]>(Strings.GetString(9339));
+            set => Properties[Strings.GetString(9323)] = value;
+        }
+
+        public GoogleCalendarTimeline(TimelineType timelineType,
+            string typeName,
+            string genericTypeName,
+            Func<Timeline, string> getDefaultDisplayName)
+            : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
+        { }
+    }
+}

@@ -1,0 +1,16 @@
+using Finkit.ManicTime.Shared.Configuration;
+using ManicTime;
+using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace Plugins.Socket
+{
+    public class SocketPluginServiceConfigurator : IServiceConfigurator
+    {
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddSingleton<IDocumentRetreiver>(new SocketDocumentRetreiver());
+            services.AddSingleton<IApplicationStatusProvider, SocketStatusProvider>();
+        }
+    }
+}
