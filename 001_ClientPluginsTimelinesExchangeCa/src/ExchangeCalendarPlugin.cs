@@ -30,7 +30,7 @@ public class ExchangeCalendarPlugin
     {
         // Declared before assignment so the factory lambda below captures the registered instance.
         TimelineType timelineType = null;
-        timelineType = new(pluginContext.Spec,
+        timelineType = new TimelineType(pluginContext.Spec,
                     ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => translator.GetTranslation("ManicTime.Type.SingleTimeline.Name"))
                 .WithAllowMultipleInstances(true);
         timelineTypeRegistry.RegisterTimeline(timelineType);

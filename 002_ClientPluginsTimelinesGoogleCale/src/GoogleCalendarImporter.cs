@@ -52,9 +52,9 @@ public class GoogleCalendarImporter(
                     var activity = createActivity();
                     // Prefixing with the group id keeps event ids from different calendars
                     // distinct.
-                    activity.SourceId = $"{group.GroupId}{Strings.GetString(10152)}{a.Id}";
+                    activity.SourceId = $"{group.GroupId}{StringTable.Text(10152)}{a.Id}";
                     activity.DisplayName =
-                        $"{a.Summary}{(!string.IsNullOrEmpty(a.Location) ? $"{Strings.GetString(9474)}{a.Location}{Strings.GetString(9598)}" : "")}";
+                        $"{a.Summary}{(!string.IsNullOrEmpty(a.Location) ? $"{StringTable.Text(9474)}{a.Location}{StringTable.Text(9598)}" : "")}";
                     var description = a.Description;
                     activity.Group = group;
                     activity.TooltipDescription = activity.DisplayName.GetPluginTooltipDescription(description);

@@ -14,8 +14,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         /// </summary>
         public int GroupColor
         {
-            get => GetPropertyValueOrDefault<int>(Strings.GetString(10061));
-            set => Properties[Strings.GetString(9704)] = value;
+            get => GetPropertyValueOrDefault<int>(StringTable.Text(10061));
+            set => Properties[StringTable.Text(9704)] = value;
         }
 
         /// <summary>
@@ -24,8 +24,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
         /// </summary>
         public string[] CalendarsToShow
         {
-            get => GetPropertyValueOrDefault<string[]>(Strings.GetString(9339));
-            set => Properties[Strings.GetString(9323)] = value;
+            get => GetPropertyValueOrDefault<string[]>(StringTable.Text(9339));
+            set => Properties[StringTable.Text(9323)] = value;
         }
 
         public GoogleCalendarTimeline(TimelineType timelineType,

@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
 using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Common.Win32.COM;
 using Finkit.ManicTime.Plugins.Activities;
@@ -56,7 +54,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // If no running instance can be attached, a new one is started.
                     outlookApplication = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
                 }
-                var session = Invoke(outlookApplication, StringTable.Get(34614), System.Reflection.BindingFlags.GetProperty);
+                var session = Invoke(outlookApplication, StringTable.Text(34614), System.Reflection.BindingFlags.GetProperty);
                 var activities = new List<Activity>();
                 var outlookGroups = new OutlookGroups();
                 var @namespace = Invoke(outlookApplication, "GetNamespace", System.Reflection.BindingFlags.InvokeMethod, "MAPI");
@@ -85,7 +83,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                 // Filters on server side: class 26 items whose start is before "to" and end is
                 // after "from", so events that only partly overlap are still returned.
-                var restriction = "[Class]=" + 26 + " AND [Start] < '" + to.ToString(StringTable.Get(33872)) + "' AND [End] > '" + from.ToString(StringTable.Get(33872)) + "'";
+                var restriction = "[Class]=" + 26 + " AND [Start] < '" + to.ToString(StringTable.Text(33872)) + "' AND [End] > '" + from.ToString(StringTable.Text(33872)) + "'";
 
                 foreach (var outlookCalendar in outlookCalendars)
                 {
@@ -93,7 +91,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // If no calendar ID is given, the default calendar folder is used.
                     if (outlookCalendar.OutlookCalendarId == null)
                         // 9 defines olCalendar folder
-                        folder = Invoke(@namespace, StringTable.Get(33860), System.Reflection.BindingFlags.InvokeMethod, 9);
+                        folder = Invoke(@namespace, StringTable.Text(33860), System.Reflection.BindingFlags.InvokeMethod, 9);
                     else
                         folder = Invoke(session, "GetFolderFromID", System.Reflection.BindingFlags.InvokeMethod, outlookCalendar.OutlookCalendarId);
                     var outlookItems = Invoke(folder, "Items", System.Reflection.BindingFlags.InvokeMethod, null);
@@ -110,7 +108,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                     // The sort must run before Restrict so that GetFirst/GetNext walk the events
                     // in start order.
                     Invoke(outlookItems, "Sort", System.Reflection.BindingFlags.InvokeMethod, "[Start]", false);
-                    Invoke(outlookItems, StringTable.Get(33806), System.Reflection.BindingFlags.SetProperty, true);
+                    Invoke(outlookItems, StringTable.Text(33806), System.Reflection.BindingFlags.SetProperty, true);
                     var restrictedItems = Invoke(outlookItems, "Restrict", System.Reflection.BindingFlags.InvokeMethod, restriction);
                     var item = Invoke(restrictedItems, "GetFirst", System.Reflection.BindingFlags.InvokeMethod, null);
                     // Organizer groups are keyed by the lowercased name, so "Ann" and "ann" share
@@ -131,9 +129,9 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                (isAllDayEvent && start.FromUnshiftedDateTime() <= from.AsStartDate(dayStartShift)))
                         {
                             var organizer = Invoke(item, "Organizer", System.Reflection.BindingFlags.GetProperty, null).ToString();
-                            var descriptionHeader = Invoke(item, StringTable.Get(34243), System.Reflection.BindingFlags.GetProperty, null).ToString();
+                            var descriptionHeader = Invoke(item, StringTable.Text(34243), System.Reflection.BindingFlags.GetProperty, null).ToString();
                             var subject = Invoke(item, "Subject", System.Reflection.BindingFlags.GetProperty, null).ToString();
-                            var sourceId = Invoke(item, StringTable.Get(34089), System.Reflection.BindingFlags.GetProperty, null).ToString();
+                            var sourceId = Invoke(item, StringTable.Text(34089), System.Reflection.BindingFlags.GetProperty, null).ToString();
                             var body = Invoke(item, "Body", System.Reflection.BindingFlags.GetProperty, null).ToString();
                             var activity = getNewActivity();
                             activity.SourceId = sourceId;
@@ -169,8 +167,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
                                 : string.IsNullOrEmpty(descriptionHeader)
                                     ? body
                                     : string.IsNullOrEmpty(body)
-                                        ? StringTable.Get(34204) + descriptionHeader
-                                        : $"{StringTable.Get(34204)}{descriptionHeader}{Environment.NewLine}{body}";
+                                        ? StringTable.Text(34204) + descriptionHeader
+                                        : $"{StringTable.Text(34204)}{descriptionHeader}{Environment.NewLine}{body}";
                             activity.TooltipDescription = description;
                             var details = description;
                             activity.DetailsDescription = activity.DisplayName.GetPluginDetailsDescription(details);
@@ -221,7 +219,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             try
             {
                 outlookApplication = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
-                var session = Invoke(outlookApplication, StringTable.Get(33315), System.Reflection.BindingFlags.GetProperty);
+                var session = Invoke(outlookApplication, StringTable.Text(33315), System.Reflection.BindingFlags.GetProperty);
                 var folders = Invoke(session, "Folders", System.Reflection.BindingFlags.GetProperty);
 
                 // Recursively go through the folders

@@ -1,4 +1,3 @@
-using Finkit.ManicTime.Shared.Configuration;
 using ManicTime;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;

@@ -1,0 +1,9 @@
+using System.IO;
+
+internal static class aa
+{
+	public static Stream fx(Stream stream)
+	{
+		return stream;
+	}
+}
