@@ -24,5 +24,38 @@ namespace Plugins.AutoCAD
 		{
 			return string.Equals(application.ProcessName, "acad", StringComparison.OrdinalIgnoreCase);
 		}
+		protected override DocumentInfo GetDocumentInfo(ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking.ApplicationInfo application)
+		{
+			object acad = null;
+			try
+			{
+				acad = Finkit.ManicTime.Common.Win32.COM.MarshalEx.GetActiveObject("AutoCAD.Application");
+				var activeDocument = Finkit.ManicTime.Common.Win32.COM.ReflectionDynamicWrapperExtension.AsReflectionDynamic(acad).ActiveDocument;
+				string fullName = Finkit.ManicTime.Common.Win32.COM.ReflectionDynamicWrapperExtension.AsReflectionDynamic(activeDocument).FullName;
+				if (string.IsNullOrWhiteSpace(fullName))
+					return null;
+				var documentInfo = new DocumentInfo
+				{
+					DocumentGroupName = System.IO.Path.GetDirectoryName(fullName),
+					DocumentName = fullName,
+					DocumentType = "IDE"
+				};
+				documentCache[application.WindowTitle ?? ""] = documentInfo;
+				return documentInfo;
+			}
+			catch (System.Runtime.InteropServices.COMException e) when ((uint)e.HResult == RPC_E_SERVERCALL_RETRYLATER)
+			{
+				return documentCache.GetValueOrDefault(application.WindowTitle ?? "");
+			}
+			catch (System.Runtime.InteropServices.COMException)
+			{
+				return null;
+			}
+			finally
+			{
+				if (acad != null)
+					System.Runtime.InteropServices.Marshal.ReleaseComObject(acad);
+			}
+		}
     }
 }
