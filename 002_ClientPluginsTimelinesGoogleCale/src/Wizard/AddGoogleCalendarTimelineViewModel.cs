@@ -252,10 +252,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             if (timeline == null && credential != null)
             {
                 timeline = (GoogleCalendarTimeline) timelineFactory.Create(
-                    "ClientPlugins.Timelines.GoogleCalendar.Plugin.Name","GoogleCalendarTimeline");
+                    GoogleCalendarPlugin.SourceTypeName, GoogleCalendarPlugin.TimelineTypeName);
                 timeline.SourceAddress = "";
                 timeline.TimelineKey = credententialKey;
-                timeline.SourceTypeName = "ClientPlugins.Timelines.GoogleCalendar.Plugin.Name";
+                timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
             }
             else if (timeline == null)
             {

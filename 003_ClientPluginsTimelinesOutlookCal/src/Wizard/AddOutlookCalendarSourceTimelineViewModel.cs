@@ -215,12 +215,11 @@ public class AddOutlookCalendarSourceTimelineViewModel : WizardModel<TimelineEdi
             // When editing, the existing timeline object is changed in place, so its title,
             // interval and calendar list are overwritten even if the import later fails.
             var timeline = State.EditedTimeline == null
-                ? (OutlookCalendarTimeline)_timelineFactory.Create("Outlook.Calendar", "Outlook.Calendar")
+                ? (OutlookCalendarTimeline)_timelineFactory.Create(OutlookCalendarPlugin.SourceTypeName, OutlookCalendarPlugin.TimelineTypeName)
                 : (State.EditedTimeline as OutlookCalendarTimeline);
 
-            // "Outlook.Calendar" is the source type name
             if (State.EditedTimeline == null)
-                timeline.SourceTypeName = "Outlook.Calendar";
+                timeline.SourceTypeName = OutlookCalendarPlugin.SourceTypeName;
             timeline.DisplayName = !string.IsNullOrEmpty(Title) ? Title : Translation.Current["Outlook calendar"];
             // Relies on the reset made in CanMoveToNextPage; the interval is read as whole
             // seconds, so "300" becomes a five minute refresh.
