@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using Finkit.ManicTime.Client;
@@ -178,6 +179,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 // any failure lands in the catch block.
                 var calendarItems = await _office365CalenderService.GetCalendarItems(Finkit.ManicTime.Shared.Clock.Now().Date, Finkit.ManicTime.Shared.Clock.Now().Date);
                 IsAuthSuccess = true;
+                WizardContainerModel.SuccessfulServerConnection = true;
             }
             catch (Exception e)
             {
@@ -187,6 +189,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 ApplicationLog.WriteError(e);
                 ConnectionStatusVisible = true;
                 IsAuthSuccess = false;      
+                WizardContainerModel.SuccessfulServerConnection = false;
             }
         }
 
@@ -208,6 +211,22 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                     ConnectionStatusVisible = true;
                     return false;
                 }
+
+                var timeline = this.State.EditedTimeline == null
+                    ? (ExchangeCalendarTimeline)timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.SourceTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName)
+                    : (ExchangeCalendarTimeline)this.State.EditedTimeline;
+                timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current["Exchange365"] : Title;
+                timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+                timeline.Color = GetColor();
+                timeline.AccessToken = _credentials.AccessToken;
+                timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_credentials.ValidUntilUtc);
+                timeline.SerializedTokenCache = _credentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+                timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+
+                if (this.State.EditedTimeline == null)
+                    this.State.AddTimeline(timeline);
+                else
+                    this.State.UpdateTimeline(timeline);
                 return true;
             }));
         }
