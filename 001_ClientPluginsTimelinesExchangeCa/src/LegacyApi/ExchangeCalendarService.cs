@@ -10,9 +10,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
     {
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
         {
-            // Fixed web-service endpoint; Basic credentials go over HTTPS because the security
-            // mode is Transport.
-            var uri = new Uri("https://outlook.office365.com/EWS/Exchange.asmx");
+            // Web-service endpoint from EXCHANGE_EWS_URL, the Office 365 one by default; Basic
+            // credentials go over HTTPS because the security mode is Transport.
+            var uri = new Uri(Environment.GetEnvironmentVariable("EXCHANGE_EWS_URL") ?? "https://outlook.office365.com/EWS/Exchange.asmx");
 
             var basicBinding = new BasicHttpBinding();
             basicBinding.Security.Mode = BasicHttpSecurityMode.Transport;
