@@ -133,6 +133,8 @@ public static class ExchangeCalendarImporter
                 if (from.GetShiftedTime(dayStartShift) != e.Start.ToLocalTime())
                     continue;
             }
+            else if (e.End.ToLocalTime() <= from || e.Start.ToLocalTime() >= to)
+                continue;
 
             var activity = getNewActivity();
 
@@ -153,8 +155,7 @@ public static class ExchangeCalendarImporter
             else
             {
                 // Clips the event to the requested range, e.g. a 9:00 to 11:00 meeting with from
-                // at 10:00 becomes 10:00 to 11:00. Events wholly outside the range are not dropped
-                // here.
+                // at 10:00 becomes 10:00 to 11:00.
                 activity.StartTime = from > e.Start.ToLocalTime() ? from : e.Start.ToLocalTime();
                 activity.EndTime = to < e.End.ToLocalTime() ? to : e.End.ToLocalTime();
             }
