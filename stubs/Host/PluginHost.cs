@@ -20,7 +20,6 @@ public class PluginHost
     public GlobalAppSettings Settings { get; private init; }
     public TimelineTypeRegistry Timelines { get; } = new();
     public SourceTypeRegistry Sources { get; } = new();
-    public IServiceProvider Services { get; private set; }
     public List<object> Configurators { get; } = [];
     public List<object> Plugins { get; } = [];
     public IDocumentRetreiver[] DocumentRetreivers { get; private set; }
@@ -62,7 +61,6 @@ public class PluginHost
         }
 
         var provider = services.BuildServiceProvider();
-        host.Services = provider;
         foreach (var type in types.Where(t => t.IsClass && !t.IsAbstract && t.GetCustomAttribute<PluginAttribute>() != null))
             host.Plugins.Add(Create(type, p => Resolve(provider, p)));
 
