@@ -29,11 +29,11 @@ public class DocumentTests
         var host = Loaded.Shared;
         DocumentInfo document = null;
 
-        var log = Loaded.Log(() => document = host.GetDocument(new ApplicationInfo { ProcessName = "revu.exe", ProcessId = 44, WindowTitle = "plan.pdf", ProductMajorPart = 21 }));
+        var log = Loaded.Log(() => document = host.GetDocument(new ApplicationInfo { ProcessName = "revu", ProcessId = 44, WindowTitle = "plan.pdf", ProductMajorPart = 21 }));
 
         Assert.Null(document);
         Assert.Contains("StringTable", log);
         // Without a product version the window is not looked at.
-        Assert.Empty(Loaded.Log(() => host.GetDocument(new ApplicationInfo { ProcessName = "Revu.exe", ProcessId = 44, WindowTitle = "plan.pdf" })));
+        Assert.Empty(Loaded.Log(() => host.GetDocument(new ApplicationInfo { ProcessName = "Revu", ProcessId = 44, WindowTitle = "plan.pdf" })));
     }
 }

@@ -30,7 +30,7 @@ namespace Plugins.BluebeamRevu
             var p = application.ProcessName;
             if( p == null )
                 return false;
-            return p.IsAnyOfIgnoringCase( "Revu.exe", "BluebeamItemStorm.exe" );
+            return p.IsAnyOfIgnoringCase( "Revu", "BluebeamItemStorm" );
         }
 
         readonly Dictionary<int, DateTime> measurementsLastWriteTimes = [];
