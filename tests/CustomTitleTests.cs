@@ -7,6 +7,8 @@ public class CustomTitleTests
 {
     private static string RulesFile(string dataDir) => Path.Combine(dataDir, "Plugins", "CustomTitleApplications.txt");
 
+    private static string OldRulesFile(string dataDir) => Path.Combine(Directory.CreateDirectory(Path.Combine(dataDir, "Custom Titles")).FullName, "CustomTitleApplications.txt");
+
     private static PluginHost WithRules(params string[] rules)
     {
         var dataDir = Loaded.NewFolder();
@@ -25,16 +27,16 @@ public class CustomTitleTests
         Assert.All(defaultContent.Split('\n', StringSplitOptions.RemoveEmptyEntries), line => Assert.StartsWith("#", line));
 
         var migrated = Loaded.NewFolder();
-        File.WriteAllText(Path.Combine(migrated, "Custom Titles"), "notepad\t^(.+) - Notepad$");
+        File.WriteAllText(OldRulesFile(migrated), "notepad\t^(.+) - Notepad$");
         Loaded.Load(migrated);
         Assert.Equal("notepad\t^(.+) - Notepad$", File.ReadAllText(RulesFile(migrated)));
-        Assert.False(File.Exists(Path.Combine(migrated, "Custom Titles")));
+        Assert.False(File.Exists(OldRulesFile(migrated)));
 
         var unchanged = Loaded.NewFolder();
-        File.WriteAllText(Path.Combine(unchanged, "Custom Titles"), defaultContent);
+        File.WriteAllText(OldRulesFile(unchanged), defaultContent);
         Loaded.Load(unchanged);
         Assert.Equal(defaultContent, File.ReadAllText(RulesFile(unchanged)));
-        Assert.False(File.Exists(Path.Combine(unchanged, "Custom Titles")));
+        Assert.False(File.Exists(OldRulesFile(unchanged)));
     }
 
     [Fact]

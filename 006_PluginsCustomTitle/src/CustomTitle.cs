@@ -59,7 +59,7 @@ public class CustomTitlePlugin : IDisposable
 
         // Migration runs before creation. If an older file is moved in, the default is not
         // written, and a default written first would only be replaced again.
-        MigrateRulesFile(rulesDirectory, customTitleRetreiver.GetLocalRulesFilePath());
+        MigrateRulesFile(Path.Combine(rulesDirectory, "CustomTitleApplications.txt"), customTitleRetreiver.GetLocalRulesFilePath());
         CreateRulesFile(customTitleRetreiver.GetLocalRulesFilePath());
     }
 
