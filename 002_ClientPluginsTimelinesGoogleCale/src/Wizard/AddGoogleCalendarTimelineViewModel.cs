@@ -141,7 +141,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             if (!isNewTimeline)
             {
                 this.Title = String.IsNullOrEmpty(State.EditedTimeline.DisplayName) ? Translation.Current["ClientPlugins.Timelines.GoogleCalendar.Plugin.Name"]: State.EditedTimeline.DisplayName;
-                await GetCalendarList();
+                try
+                {
+                    await GetCalendarList();
+                }
+                catch (Exception ex)
+                {
+                    Error = ex;
+                }
             }
 
             AuthorizeCommand.CanExecute = isNewTimeline;
