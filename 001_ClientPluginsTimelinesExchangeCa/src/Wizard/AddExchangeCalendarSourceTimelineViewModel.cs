@@ -159,6 +159,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 UpdateInterval = this.State.EditedTimeline.UpdateInterval.TotalSeconds.ToString();
                 _checkOnlyCredentials = true;
                 ExecuteTestConnection();
+                _checkOnlyCredentials = false;
             }
         }
         /// <summary>
@@ -172,8 +173,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                 Error = null;
                 ConnectionStatusVisible = false;
                 // The argument is the inverse of _checkOnlyCredentials, so interactive sign-in is
-                // only allowed when creating a new timeline. ConfigureAwait(false) means later
-                // property setters may run off the UI thread.
+                // allowed in every test but the first one made when editing. ConfigureAwait(false)
+                // means later property setters may run off the UI thread.
                 await office365Authentication.RefreshTokenSilentlyAsync(!_checkOnlyCredentials).ConfigureAwait(false);
                 // Fetching today's items is only a connectivity probe; the result is discarded and
                 // any failure lands in the catch block.
