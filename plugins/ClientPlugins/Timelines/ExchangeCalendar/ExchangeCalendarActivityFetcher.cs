@@ -20,12 +20,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar;
 /// </summary>
 public class ExchangeCalendarActivityFetcher : IActivityFetcher
 {
-    public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings)
+    public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE passwordEncryption, Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings)
     {
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
         _office365CalenderService = office365CalenderService;
-        _iIpe = iIpe;
+        _passwordEncryption = passwordEncryption;
         _globalAppSettings = globalAppSettings;
     }
 
@@ -43,7 +43,7 @@ public class ExchangeCalendarActivityFetcher : IActivityFetcher
         var to = DayStartShift.Instance.Shift(GlobalTime.FromLocalDate(endDate));
         // Iterator method: nothing, including the calendar request, runs until the caller starts
         // enumerating, and errors surface there.
-        foreach (var act in ExchangeCalendarConverter.GetOffice365MeetingActivities(_credentials, _office365CalenderService, _iIpe, _globalAppSettings, timeline, from, to, defaultGroup,
+        foreach (var act in ExchangeCalendarConverter.GetOffice365MeetingActivities(_credentials, _office365CalenderService, _passwordEncryption, _globalAppSettings, timeline, from, to, defaultGroup,
                      defaultActivity))
             yield return act;
     }
@@ -51,6 +51,6 @@ public class ExchangeCalendarActivityFetcher : IActivityFetcher
     private readonly ITimelineEntityFactory _timelineEntityFactory;
     private readonly Office365Credentials _credentials;
     private readonly Office365CalendarService _office365CalenderService;
-    private readonly IPE _iIpe;
+    private readonly IPE _passwordEncryption;
     private readonly GlobalAppSettings _globalAppSettings;
 }

@@ -10,7 +10,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar;
 
 public static class ExchangeCalendarConverter
 {
-    public static Activity[] GetOffice365MeetingActivities(Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe,
+    public static Activity[] GetOffice365MeetingActivities(Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE passwordEncryption,
         GlobalAppSettings globalAppSettings, Timeline timeline, DateTime from, DateTime to, Lazy<Group> defaultGroup, Lazy<Activity> defaultActivity)
     {
         var exchangeCalendarTimeline = (ExchangeCalendarTimeline)timeline;
@@ -20,6 +20,6 @@ public static class ExchangeCalendarConverter
         // Every meeting gets an activity of its own, of the type of the timeline's default activity.
         return ExchangeCalendarImporter.GetEvents(exchangeCalendarTimeline, () => defaultGroup.Value,
             () => (Activity)Activator.CreateInstance(defaultActivity.Value.GetType()),
-            from, to, office365CalenderService, iIpe.Decrypt, globalAppSettings.GetSnapshot().GetDayStartShift());
+            from, to, office365CalenderService, passwordEncryption.Decrypt, globalAppSettings.GetSnapshot().GetDayStartShift());
     }
 }

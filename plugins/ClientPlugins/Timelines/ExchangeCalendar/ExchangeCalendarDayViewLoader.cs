@@ -21,12 +21,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar;
 /// </summary>
 public class ExchangeCalendarDayViewLoader: IDayViewLoader
 {
-    public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings)
+    public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE passwordEncryption, Finkit.ManicTime.Shared.AppSettings.GlobalAppSettings globalAppSettings)
     {
         _timelineEntityFactory = timelineEntityFactory;
         _credentials = credentials;
         _office365CalenderService = office365CalenderService;
-        _iIpe = iIpe;
+        _passwordEncryption = passwordEncryption;
         _globalAppSettings = globalAppSettings;
     }
 
@@ -46,7 +46,7 @@ public class ExchangeCalendarDayViewLoader: IDayViewLoader
         var to = DayStartShift.Instance.Shift(toLocalTime);
         // ToArray forces the whole fetch inside the try, so any failure is caught instead of
         // escaping later from the callback's consumer.
-        var acts = ExchangeCalendarConverter.GetOffice365MeetingActivities(_credentials, _office365CalenderService, _iIpe, _globalAppSettings, timeline,
+        var acts = ExchangeCalendarConverter.GetOffice365MeetingActivities(_credentials, _office365CalenderService, _passwordEncryption, _globalAppSettings, timeline,
             from, to, defaultGroup, defaultActivity).ToArray();
 
         // Every requested timeline receives the same activity array, with no folders.
@@ -64,6 +64,6 @@ public class ExchangeCalendarDayViewLoader: IDayViewLoader
     private readonly ITimelineEntityFactory _timelineEntityFactory;
     private readonly Office365Credentials _credentials;
     private readonly Office365CalendarService _office365CalenderService;
-    private readonly IPE _iIpe;
+    private readonly IPE _passwordEncryption;
     private readonly GlobalAppSettings _globalAppSettings;
 }

@@ -29,7 +29,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
         private readonly Office365Authentication office365Authentication;
         private readonly Office365Credentials _credentials;
         private readonly Office365CalendarService _office365CalenderService;
-        private readonly IPE _iIpe;
+        private readonly IPE _passwordEncryption;
         private readonly GlobalAppSettings _globalAppSettings;
         /// <summary>
         /// Set only when editing an existing timeline, so the first connection test refreshes the
@@ -115,7 +115,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             Office365Credentials credentials,
             Office365Authentication authentication,
             Office365CalendarService office365CalenderService,
-            IPE iIpe,
+            IPE passwordEncryption,
             GlobalAppSettings globalAppSettings)
         {
             this.timelineFactory = timelineFactory;
@@ -123,7 +123,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
             _credentials = credentials;
             office365Authentication = authentication;
             _office365CalenderService = office365CalenderService;
-            _iIpe = iIpe;
+            _passwordEncryption = passwordEncryption;
             _globalAppSettings = globalAppSettings;
             this.Name = Translation.Current["Exchange365"];
             this.Title = Translation.Current["Exchange365"];

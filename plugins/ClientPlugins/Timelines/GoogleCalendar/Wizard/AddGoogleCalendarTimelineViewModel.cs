@@ -29,7 +29,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         /// A new key per page instance; it names the stored credential and becomes the TimelineKey
         /// of a newly created timeline, tying the saved timeline to this sign-in.
         /// </summary>
-        private readonly string credententialKey = Guid.NewGuid().ToString();
+        private readonly string credentialKey = Guid.NewGuid().ToString();
         private CancellationTokenSource cancellationTokenSource;
 
         public DelegateCommand AuthorizeCommand
@@ -202,7 +202,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
             if (timeline == null)  /* Adding new row */
             {
-                CalendarList = await service.GetCalendarList(credententialKey);
+                CalendarList = await service.GetCalendarList(credentialKey);
             }
             else /* Editing existing row */
             {
@@ -244,7 +244,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async Task<bool> GetCredentialsAsync(CancellationToken cancellationToken)
         {
-            credential = await service.GetCredentialsAsync(credententialKey, cancellationToken);
+            credential = await service.GetCredentialsAsync(credentialKey, cancellationToken);
             return credential != null;
         }
 
@@ -261,7 +261,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 timeline = (GoogleCalendarTimeline) timelineFactory.Create(
                     GoogleCalendarPlugin.SourceTypeName, GoogleCalendarPlugin.TimelineTypeName);
                 timeline.SourceAddress = "";
-                timeline.TimelineKey = credententialKey;
+                timeline.TimelineKey = credentialKey;
                 timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
             }
             else if (timeline == null)
