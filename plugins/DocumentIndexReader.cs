@@ -8,10 +8,6 @@ internal static class DocumentIndexReader
 	{
 		public BinaryReader Reader;
 
-		public ReadContext()
-		{
-		}
-
 		internal CachedDocument ReadEntry(int index)
 		{
 			this.Reader.ReadInt64();
@@ -27,7 +23,7 @@ internal static class DocumentIndexReader
 		context.Reader.ReadUInt32();
 		context.Reader.ReadInt64();
 		uint count = context.Reader.ReadUInt32();
-		return Enumerable.ToArray(Enumerable.Select(Enumerable.Range(1, (int)count), context.ReadEntry));
+		return Enumerable.Range(1, (int)count).Select(context.ReadEntry).ToArray();
 	}
 
 	private static CachedDocument ReadDocument(BinaryReader reader)

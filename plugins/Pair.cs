@@ -25,7 +25,7 @@ internal sealed class Pair<T0, T1>
 	public override bool Equals(object obj)
 	{
 		Pair<T0, T1> other = obj as Pair<T0, T1>;
-		if ((object)this != (object)other)
+		if (this != other)
 		{
 			if (other != null && EqualityComparer<T0>.Default.Equals(this.first, other.first))
 			{
@@ -45,12 +45,6 @@ internal sealed class Pair<T0, T1>
 	[DebuggerHidden]
 	public override string ToString()
 	{
-		string format = StringTable.Text(37053);
-		object[] array = new object[2];
-		T0 val = this.first;
-		array[0] = ((object)val != null) ? val.ToString() : null;
-		T1 val2 = this.second;
-		array[1] = ((object)val2 != null) ? val2.ToString() : null;
-		return string.Format(null, format, array);
+		return string.Format(null, StringTable.Text(37053), this.first?.ToString(), this.second?.ToString());
 	}
 }

@@ -18,7 +18,7 @@ namespace Plugins.BluebeamRevu
     {
         public void ConfigureServices(IServiceCollection services)
         {
-            ServiceCollectionServiceExtensions.AddSingleton<IDocumentRetreiver, BluebeamRevuRetriever>(services);
+            services.AddSingleton<IDocumentRetreiver, BluebeamRevuRetriever>();
         }
     }
 
