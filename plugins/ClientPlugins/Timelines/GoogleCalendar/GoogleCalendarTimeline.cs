@@ -9,7 +9,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
     public class GoogleCalendarTimeline : Timeline
     {
         /// <summary>
-        /// Stored in the base Properties bag under a key from Strings; the getter and setter each
+        /// Stored in the base Properties bag under a key from StringTable; the getter and setter each
         /// look up their own key id.
         /// </summary>
         public int GroupColor
