@@ -36,7 +36,7 @@ public class ExchangeCalendarPlugin
         timelineTypeRegistry.RegisterTimeline(timelineType);
 
         timelineTypeRegistry.RegisterTimelineFactory(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
-            () => new ExchangeCalendarTimeline(timelineType, "ManicTime/ExchangeCalendar",
+            () => new ExchangeCalendarTimeline(timelineType, ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
                 ExchangeCalendarLoaderPluginConstants.TimelineTypeName, x => x.TimelineType.GetDefaultDisplayName()));
 
         timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, () => new SingleGroupActivity());
