@@ -165,11 +165,8 @@ namespace Plugins.CustomTitle
 					DocumentInfo result;
 					if (jumpListRecentFileRetriever.IsEnabled)
 					{
-						(string FullPath, bool) value =
+						var (fullPath, retryExceeded) =
 							jumpListRecentFileRetriever.GetRecentFilePathDocument(documentGroupName, application.ProcessId.Value);
-						
-						string fullPath = value.Item1;
-						bool retryExceeded = value.Item2;
 						
 						result = new DocumentInfo
 						{
